@@ -348,9 +348,10 @@ namespace LogListener2
 			{
 			if(Info==_Info)
 				{
-				// Matching has a side effect: the new sender's IP is recorded on the stored game
-				// before its index is returned.
+				// Matching has a side effect: the new sender's IP and name are recorded on the stored
+				// game before its index is returned.
 				Info.IPJoueur.Add(_Info.IPJoueur[0]);   //We add the new ip
+				Info.PlayerName.Add(_Info.PlayerName[0]);   //and the new player's name
 				return i;
 				}
 			i++;

@@ -75,6 +75,19 @@ namespace LogListener2.Tests
 				Assert.Contains(Line, Log);
 		}
 
+		[Fact]
+		public void ReportsOfOneMatchGatherInOneGameButNotTwiceFromOneAddress()
+		{
+			ListInfoPartie LPartie=new ListInfoPartie();
+			IPAddress A=IPAddress.Parse("127.0.0.1"), B=IPAddress.Parse("127.0.0.2");
+			LPartie.Add(new InfoPartie(Report("Sam"), A));
+			LPartie.Add(new InfoPartie(Report("Max"), B));
+			LPartie.Add(new InfoPartie(Report("Sam", Begin: Start.AddHours(1)), A));
+			string[] Blocks=FileOf(Start).Split("IP Joueur :");
+			Assert.Equal(new string[]{"", "127.0.0.1 - Sam", "127.0.0.2 - Max"}, Array.ConvertAll(Blocks, b => b.Split('\n')[0]));
+			Assert.StartsWith("IP Joueur :127.0.0.1 - Sam\n", FileOf(Start.AddHours(1)));
+		}
+
 		[Theory]
 		[InlineData(0, 0, false, 0)]
 		[InlineData(1, 0, false, 1)]
