@@ -280,9 +280,9 @@ namespace LogListener2
 						   {
 							s+="[PLAYER3]\n";
 							s+=LogStatPlayer[3].ToString();
-							// The fifth player slot is printed only when slot 0 is a dedicated
-							// server, which is the case where NbPlayers counts one extra.
-							if(LogStatPlayer[0].sTeam=="DEDICATEDServer")
+							// The fifth player slot is printed only for a fifth player, such as
+							// the dedicated server that NbPlayers counts as one extra.
+							if(NbPlayers>4)
 							{
 							s+="[PLAYER4]\n";
 							s+=LogStatPlayer[4].ToString();

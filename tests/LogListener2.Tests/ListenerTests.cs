@@ -94,6 +94,7 @@ namespace LogListener2.Tests
 		[InlineData(1, 1, false, 2)]
 		[InlineData(2, 1, false, 3)]
 		[InlineData(2, 2, false, 4)]
+		[InlineData(2, 1, true, 4)]
 		[InlineData(2, 2, true, 5)]
 		public void PlayerBlocksFollowTheNumberOfPlayers(byte Spies, byte Mercs, bool Dedicated, int Blocks)
 		{
